@@ -237,7 +237,7 @@ namespace TrashAnalyzer
                 // Neutral cultures have no region either, so both are skipped.
                 if (CInfo.LCID != 0x007F && !CInfo.IsNeutralCulture)
                 {
-                    RegionInfo R = new RegionInfo(CInfo.LCID);
+                    RegionInfo R = new RegionInfo(CInfo.Name);
                     // Several cultures share one region, such as several languages in one country,
                     // so names are de-duplicated before sorting.
                     if (!(CountryNames.Contains(R.EnglishName)))

@@ -18,7 +18,7 @@ namespace TrashAnalyzer.Services
     /// </summary>
     public class ApiServices
     {
-        private string IPAdress => "https://api.example";
+        private string IPAdress => Settings.Host != "" ? Settings.Host : "https://api.example";
 
         public async Task<bool> RegisterAsync(string email, string password, string confirmPassword)
         {

@@ -35,7 +35,7 @@ namespace TrashAnalyzer.ViewModel
         /// </summary>
         public ICommand GetCottonDetails => new Command(async () => 
         {
-            await apiServices.GetCottonDetailsAsync(AccessToken);
+            CottonDetails = await apiServices.GetCottonDetailsAsync(AccessToken);
         });
 
         public event PropertyChangedEventHandler PropertyChanged;
