@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using ApiServer;
 using HeadlessPlatform;
 using Microsoft.AspNetCore.Builder;
@@ -83,7 +84,10 @@ namespace TrashAnalyzer.Tests
             Platform.Idle();
         }
 
-        protected void Register() => Assert.True(new Services.ApiServices().RegisterAsync(Email, Password, Password).Result);
+        /// <summary>Awaits a call to the app's code off the main thread, which only Idle runs.</summary>
+        protected static T Call<T>(Func<Task<T>> call) => Task.Run(call).Result;
+
+        protected void Register() => Assert.True(Call(() => new Services.ApiServices().RegisterAsync(Email, Password, Password)));
 
         /// <summary>Signs in through the sign-in screen and returns the chooser.</summary>
         protected ChoseOperationPage LogIn()
@@ -95,6 +99,27 @@ namespace TrashAnalyzer.Tests
             Type(Named<Entry>(login, "passwordEntry"), Password);
             Click(Named<Button>(login, "loginButton"));
             return Assert.IsType<ChoseOperationPage>(Platform.Shown.Parent);
+        }
+
+        /// <summary>Logs in, fills the cotton details and opens TakePicture.</summary>
+        protected TakePicture CollectPictures()
+        {
+            var chooser = LogIn();
+            Type(Named<Entry>(chooser, "supplierSearchBar"), "Green Farm");
+            Type(Named<Entry>(chooser, "countrySearchBar"), "Italy");
+            Type(Named<Entry>(chooser, "cottonTypeSearchBar"), "Pima");
+            Named<Picker>(chooser, "annoPicker").SelectedIndex = 0;
+            // A lot of its own gives the test a container of its own on the server.
+            Type(Named<Entry>(chooser, "lottoEntry"), Email.Substring(4, 8));
+            Click(Named<Button>(chooser, "collectPictures"));
+            return Shown<TakePicture>();
+        }
+
+        /// <summary>Takes the next photo with the camera button and returns its frame.</summary>
+        protected static Frame TakePhoto(TakePicture page, string button = "CameraButton")
+        {
+            Click(Named<ImageButton>(page, button));
+            return (Frame)Named<FlexLayout>(page, "flexLayout").Children.Last();
         }
 
         /// <summary>A white photo whose first darkPixels of 10,000 pixels are black.</summary>
