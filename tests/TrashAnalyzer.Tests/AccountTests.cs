@@ -22,6 +22,21 @@ namespace TrashAnalyzer.Tests
             Assert.IsType<ChoseOperationPage>(Platform.Shown.Parent);
         }
 
+        [Theory]
+        [InlineData("Id")]
+        [InlineData("Pass")]
+        [InlineData("IsLogedIn")]
+        [InlineData("IsAuthorized")]
+        public void StartShowsSignInWhenAnyPartOfTheLoginIsMissing(string missing)
+        {
+            Settings.Id = missing == "Id" ? "" : Email;
+            Settings.Pass = missing == "Pass" ? "" : Password;
+            Settings.IsLogedIn = missing != "IsLogedIn";
+            Settings.IsAuthorized = missing != "IsAuthorized";
+            Start();
+            Shown<LoginPage>();
+        }
+
         [Fact]
         public void LogInPutsTheChooserOnTopAndStoresTheSession()
         {
