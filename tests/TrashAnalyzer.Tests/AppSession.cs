@@ -122,6 +122,9 @@ namespace TrashAnalyzer.Tests
             return (Frame)Named<FlexLayout>(page, "flexLayout").Children.Last();
         }
 
+        protected static void Tap(Frame thumbnail) =>
+            ((TapGestureRecognizer)thumbnail.Content.GestureRecognizers.Single()).SendTapped(thumbnail.Content);
+
         /// <summary>A white photo whose first darkPixels of 10,000 pixels are black.</summary>
         protected string Photo(string name, int darkPixels)
         {

@@ -80,7 +80,6 @@ namespace TrashAnalyzer.Tests
             var page = CollectPictures();
             var kept = TakePhoto(page);
             var removed = TakePhoto(page);
-            void Tap(Frame frame) => ((TapGestureRecognizer)frame.Content.GestureRecognizers.Single()).SendTapped(frame.Content);
 
             Tap(kept);
             Assert.Equal(Color.Black, kept.BorderColor);

@@ -49,7 +49,7 @@ namespace TrashAnalyzer.Tests
             Photo("1.png", 0);
             var page = CollectPictures();
             var removed = TakePhoto(page);
-            ((TapGestureRecognizer)removed.Content.GestureRecognizers.Single()).SendTapped(removed.Content);
+            Tap(removed);
             Click(Named<ImageButton>(page, "RemoveButton"));
             Click(Named<Button>(page, "Send"));
             Assert.Contains("Alert: Missing pictures!", Alerts);
