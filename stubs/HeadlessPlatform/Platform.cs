@@ -1,7 +1,7 @@
 // Stand-in for the phone platform and its renderers (no Xamarin.Forms platform package is served):
 // loads an Application headless, as a phone platform does, and delivers what its renderers would:
-// Appearing and Disappearing as pages are shown and left, alerts (printed as "title: message" and
-// answered with their cancel button) and the back button. The app's UI work runs on one main
+// Appearing and Disappearing as pages are shown and left, focus, alerts (printed as "title: message"
+// and answered with their cancel button) and the back button. The app's UI work runs on one main
 // thread, which the caller pumps with Idle().
 using System;
 using System.Collections.Concurrent;
@@ -19,6 +19,7 @@ namespace HeadlessPlatform
     {
         static readonly MainThread mainThread = new MainThread();
         static Application app;
+        static VisualElement focused;
         static bool initialized;
 
         /// <summary>
@@ -44,9 +45,11 @@ namespace HeadlessPlatform
 
             var loaded = create();
             app = loaded;
+            focused = null;
             Enable(app.MainPage);
-            app.DescendantAdded += (s, e) => { if (e.Element is Page page) Enable(page); };
-            app.ModalPushing += (s, e) => { Enable(e.Modal); Root.SendDisappearing(); };
+            AnswerFocus(app);
+            app.DescendantAdded += (s, e) => { if (e.Element is Page page) Enable(page); AnswerFocus(e.Element); };
+            app.ModalPushing += (s, e) => { Enable(e.Modal); AnswerFocus(e.Modal); Root.SendDisappearing(); };
             app.ModalPushed += (s, e) => e.Modal.SendAppearing();
             app.ModalPopping += (s, e) => e.Modal.SendDisappearing();
             app.ModalPopped += (s, e) => Root.SendAppearing();
@@ -109,6 +112,31 @@ namespace HeadlessPlatform
             }
             foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
                 Enable(child);
+        }
+
+        /// <summary>
+        /// Answers the focus requests of the element and all within it, as a renderer does: the
+        /// element that had focus loses it.
+        /// </summary>
+        static void AnswerFocus(Element element)
+        {
+            if (element is VisualElement visual)
+            {
+                ((IVisualElementController)visual).FocusChangeRequested -= FocusChangeRequested;
+                ((IVisualElementController)visual).FocusChangeRequested += FocusChangeRequested;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                AnswerFocus(child);
+        }
+
+        static void FocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            var element = (VisualElement)sender;
+            if (e.Focus && focused != null && focused != element)
+                ((IVisualElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            focused = e.Focus ? element : null;
+            e.Result = true;
         }
 
         static bool IsShown(Page page)

@@ -44,6 +44,24 @@ namespace TrashAnalyzer.Tests
         }
 
         [Fact]
+        public void FocusingAFieldShowsOnlyItsWholeListAndTheLotHidesThemAll()
+        {
+            Server.CottonFields.Add(new ApiServer.CottonField(Email, "Green Farm", "Pima"));
+            Server.CottonFields.Add(new ApiServer.CottonField(Email, "Sun Farm", "Pima"));
+            var chooser = LogIn();
+            var lists = new[] { "supplierListView", "countryListView", "cottonTypeListView" }.Select(name => Named<ListView>(chooser, name)).ToArray();
+
+            Assert.True(Named<Entry>(chooser, "supplierSearchBar").Focus());
+            Assert.Equal(new[] { "Green Farm", "Sun Farm" }, lists[0].ItemsSource.Cast<string>());
+            Assert.Equal(new[] { true, false, false }, lists.Select(list => list.IsVisible));
+            Assert.True(Named<Entry>(chooser, "countrySearchBar").Focus());
+            Assert.Contains("Italy", lists[1].ItemsSource.Cast<string>());
+            Assert.Equal(new[] { false, true, false }, lists.Select(list => list.IsVisible));
+            Assert.True(Named<Entry>(chooser, "lottoEntry").Focus());
+            Assert.All(lists, list => Assert.False(list.IsVisible));
+        }
+
+        [Fact]
         public void CameraAndLibraryPhotosAreSavedCheckedAndEnableAnalyse()
         {
             Photo("1.png", 0);
