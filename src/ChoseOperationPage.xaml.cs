@@ -369,7 +369,10 @@ namespace TrashAnalyzer
             Trace.WriteLine(new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day, DateTime.UtcNow.Hour, DateTime.UtcNow.Minute, DateTime.UtcNow.Second));
             // Sends the entry text exactly as typed, not the lowercased, space-free values stored
             // in cotton.
-            await apiServices.InsertCottonFields(Settings.Id, supplierSearchBar.Text, cottonTypeSearchBar.Text);
+            if (!await apiServices.InsertCottonFields(Settings.Id, supplierSearchBar.Text, cottonTypeSearchBar.Text))
+            {
+                await DisplayAlert("Information", "The supplier and cotton type were not saved!", "OK");
+            }
             await Navigation.PushAsync(new TakePicture(cotton.CreateImageName()));
         }
 

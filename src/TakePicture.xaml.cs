@@ -88,7 +88,7 @@ namespace TrashAnalyzer
                 int isDoneSize = IsDone1.Count() - 1;
 
                 // Send stays disabled while any check is pending and is enabled again only when no
-                // slot in IsDone1 is still false.
+                // slot in IsDone1 or IsDone2 is still false.
                 Send.IsEnabled = false;
                 activityIndicator.IsRunning = true;
                 activityIndicator.IsVisible = true;
@@ -135,7 +135,7 @@ namespace TrashAnalyzer
                         var fileName = System.IO.Path.Combine(System.Environment
                             .GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),
                             file.Path.Split('\\').LastOrDefault().Split('/').LastOrDefault());
-                        Stream inputStream = file.GetStream();
+                        using (Stream inputStream = file.GetStream())
                         using (MemoryStream ms = new MemoryStream())
                         {
                             inputStream.CopyTo(ms);
@@ -146,8 +146,9 @@ namespace TrashAnalyzer
                         //resize image
                         stream = await editImagesServices.SaveAndSetImageSize(stream, 100, 100, file.Path.Split('\\').LastOrDefault().Split('/').LastOrDefault());
 
-                        // The lambda returns the same resized stream each time, not a new one.
-                        imageBox.Source = ImageSource.FromStream(() => { return stream; });
+                        // Each load gets a new stream over the resized bytes, as the loader disposes
+                        // the stream it has read.
+                        imageBox.Source = ImageSource.FromStream(() => { return new MemoryStream(((MemoryStream)stream).ToArray()); });
                         break;
                 }
 
@@ -165,7 +166,7 @@ namespace TrashAnalyzer
                 }
                 // This is checked only after this photo's own check has been awaited. If other
                 // photos are still pending, a later handler re-enables Send.
-                if (!IsDone1.Contains(false))
+                if (!IsDone1.Contains(false) && !IsDone2.Contains(false))
                 {
                     Send.IsEnabled = true;
                     activityIndicator.IsRunning = false;
@@ -215,8 +216,8 @@ namespace TrashAnalyzer
 
                 TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
                 int tapCounter = 0;
-                // IsDone2 works like IsDone1 but only for gallery photos; Send's state here
-                // depends on IsDone2 alone.
+                // IsDone2 works like IsDone1 but only for gallery photos; Send is enabled once
+                // neither list has a pending check.
                 IsDone2.Add(false);
                 List<bool> tapped = new List<bool> { true };
                 int isDoneSize = IsDone2.Count() - 1;
@@ -257,7 +258,7 @@ namespace TrashAnalyzer
                         var fileName = System.IO.Path.Combine(System.Environment
                             .GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),
                             uploadedImageName);
-                        Stream inputStream = file.GetStream();
+                        using (Stream inputStream = file.GetStream())
                         using (MemoryStream ms = new MemoryStream())
                         {
                             inputStream.CopyTo(ms);
@@ -268,7 +269,7 @@ namespace TrashAnalyzer
                         //resize image
                         stream = await editImagesServices.SaveAndSetImageSize(stream, 100, 100, uploadedImageName);
 
-                        imageBox.Source = ImageSource.FromStream(() => { return stream; });
+                        imageBox.Source = ImageSource.FromStream(() => { return new MemoryStream(((MemoryStream)stream).ToArray()); });
                         break;
                 }
 
@@ -285,7 +286,7 @@ namespace TrashAnalyzer
                 }
                 imagesToAnalyse.Add(new Tuple<string, StreamContent, Frame, MediaFile>(uploadedImageName, new StreamContent(file.GetStream()), frame, file));
 
-                if (!IsDone2.Contains(false))
+                if (!IsDone1.Contains(false) && !IsDone2.Contains(false))
                 {
                     Send.IsEnabled = true;
                     activityIndicator.IsRunning = false;
@@ -300,16 +301,24 @@ namespace TrashAnalyzer
         }
 
         /// <summary>
-        /// Each selected image is deleted on the server before its frame and its analysis entry are
-        /// removed, and entries are matched by file name.
+        /// Each selected image is deleted on the server before its frame, its analysis entry and its
+        /// selection are removed, and entries are matched by file name.
         /// </summary>
         private async void RemoveButton_Clicked(object sender, EventArgs e)
         {
-            foreach (var item in imagesToRemove)
+            try
             {
-                await apiServices.DeleteImageAsync(Settings.AccessToken, item.Value);
-                flexLayout.Children.Remove(item.Key);
-                imagesToAnalyse.RemoveAll(analysed => analysed.Item1 == item.Value);
+                foreach (var item in imagesToRemove.ToList())
+                {
+                    await apiServices.DeleteImageAsync(Settings.AccessToken, item.Value);
+                    flexLayout.Children.Remove(item.Key);
+                    imagesToAnalyse.RemoveAll(analysed => analysed.Item1 == item.Value);
+                    imagesToRemove.Remove(item.Key);
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", "Poor internet connection!!!\n\n" + ex.Message, "OK");
             }
         }
 

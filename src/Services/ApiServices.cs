@@ -182,10 +182,8 @@ namespace TrashAnalyzer.Services
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromMinutes(10.0);
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            // The container and user values are inserted without encoding, so reserved characters
-            // in them change the query.
-            string containerNameParameter = $"?container={containerName}";
-            string usernameParameter = $"&user={user}";
+            string containerNameParameter = $"?container={Uri.EscapeDataString(containerName)}";
+            string usernameParameter = $"&user={Uri.EscapeDataString(user)}";
 
             var restUrl = new Uri($"{IPAdress}/api/DLServices/CottonCategory"+ containerNameParameter+usernameParameter);
             // GetStringAsync throws on a non-success status, so callers receive an exception
@@ -201,7 +199,7 @@ namespace TrashAnalyzer.Services
             HttpClient client = new HttpClient();
 
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            string blobParameter = $"?blob={imageName}";
+            string blobParameter = $"?blob={Uri.EscapeDataString(imageName)}";
             var restUrl = $"{IPAdress}/api/Blob"+ blobParameter;
 
             // The response is not checked, so a failed delete goes unreported.
@@ -209,7 +207,7 @@ namespace TrashAnalyzer.Services
 
         }
 
-        public async Task InsertCottonFields(string usrname, string supplier, string cottonType)
+        public async Task<bool> InsertCottonFields(string usrname, string supplier, string cottonType)
         {
             HttpClient client = new HttpClient();
 
@@ -234,15 +232,16 @@ namespace TrashAnalyzer.Services
                 HttpContent content = new StringContent(json);
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                // Both failures and non-success responses are dropped silently; the caller cannot
-                // tell whether the fields were saved.
                 HttpResponseMessage response = await client.PostAsync($"{IPAdress}/api/CottonFields", content);
 
+                return response.IsSuccessStatusCode;
             }
             catch (Exception)
             {
               
             }
+
+            return false;
         }
 
         public async Task<CottonFieldsGetModel> GetCottonFields(string user)
@@ -251,7 +250,7 @@ namespace TrashAnalyzer.Services
             string accessToken = Settings.AccessToken;
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-            string usernameParameter = $"?user={user}";
+            string usernameParameter = $"?user={Uri.EscapeDataString(user)}";
             var restUrl = new Uri($"{IPAdress}/api/CottonFields" + usernameParameter);
 
             var response = await client.GetStringAsync(restUrl);
@@ -265,7 +264,7 @@ namespace TrashAnalyzer.Services
             string accessToken = Settings.AccessToken;
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-            string usernameParameter = $"?user={user}";
+            string usernameParameter = $"?user={Uri.EscapeDataString(user)}";
 
             var restUrl = new Uri($"{IPAdress}/api/BakckupAnalysis" + usernameParameter);
             var response = await client.GetStringAsync(restUrl);
@@ -275,7 +274,7 @@ namespace TrashAnalyzer.Services
             return result;
         }
 
-        public async Task BackupAnalysis(string username,string analysis)
+        public async Task<bool> BackupAnalysis(string username,string analysis)
         {
             HttpClient client = new HttpClient();
 
@@ -298,11 +297,14 @@ namespace TrashAnalyzer.Services
 
                 HttpResponseMessage response = await client.PostAsync($"{IPAdress}/api/BakckupAnalysis", content);
 
+                return response.IsSuccessStatusCode;
             }
             catch (Exception)
             {
 
             }
+
+            return false;
         }
 
         /// <summary>

@@ -18,9 +18,8 @@ namespace TrashAnalyzer.Services
             try
             {
                 var imageInfo = new SKImageInfo(resizedWidth, resizedHeight);
-                // Decoding with the target info lets the decoder scale down early; Resize then
-                // brings it to the exact size.
-                using (var originalBitmap = SKBitmap.Decode(inputImage, imageInfo))
+                // The photo is decoded at its own size, and Resize then brings it to the target size.
+                using (var originalBitmap = SKBitmap.Decode(inputImage))
                 using (var scaledBitmap = originalBitmap.Resize(imageInfo, SKFilterQuality.High))
                 using (var scaledImage = SKImage.FromPixels(scaledBitmap.PeekPixels()))
                 using (var data = scaledImage.Encode(SKEncodedImageFormat.Jpeg, 100))

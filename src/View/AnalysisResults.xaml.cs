@@ -270,10 +270,9 @@ namespace TrashAnalyzer.View
                         // The file is read fully into memory, so the image does not keep it open
                         // and it can still be deleted when leaving.
                         var bytes = File.ReadAllBytes(path);
-                        var imageStream = new MemoryStream(bytes);
                         Image catImg = new Image
                         {
-                            Source = ImageSource.FromStream(() => imageStream)
+                            Source = ImageSource.FromStream(() => new MemoryStream(bytes))
                         };
 
                         grid.Children.Add(catImg, 0, 0);
@@ -315,6 +314,7 @@ namespace TrashAnalyzer.View
                             color = Color.FromHex("C30E1A");
                             break;
                         default:
+                            imageValuePercent = string.Empty;
                             color = Color.Black;
                             break;
                     }

@@ -244,10 +244,9 @@ namespace TrashAnalyzer.View
                             // The whole file is read into memory here, so the stream handed to
                             // ImageSource does not depend on the file still being there later.
                             var bytes = File.ReadAllBytes(imagePath);
-                            Stream imageStream = new MemoryStream(bytes);
                             Image cottonImage = new Image
                             {
-                                Source = ImageSource.FromStream(() => imageStream)
+                                Source = ImageSource.FromStream(() => new MemoryStream(bytes))
                             }; resultGrid1.Children.Add(cottonImage, 0, 0);
                             Grid.SetRowSpan(cottonImage, 2);
                         }

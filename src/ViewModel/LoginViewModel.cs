@@ -1,4 +1,6 @@
 using System.Windows.Input;
+using TrashAnalyzer.Helpers;
+using TrashAnalyzer.Model;
 using Xamarin.Forms;
 
 namespace TrashAnalyzer.ViewModel
@@ -12,16 +14,21 @@ namespace TrashAnalyzer.ViewModel
 
         public string Username { get; set; }
         public string Password { get; set; }
+        public LoginResponseModel LoginResponse { get; private set; }
 
         public ICommand LoginCommand
         {
             get
             {
-                // The LoginResponseModel returned by LoginAsync is discarded, so this command
-                // reports neither the outcome nor a token.
+                // The outcome is kept in LoginResponse, and a successful login stores the token for
+                // the later calls.
                 return new Command(async () =>
                 {
-                    await apiServices.LoginAsync(Username, Password);
+                    LoginResponse = await apiServices.LoginAsync(Username, Password);
+                    if (LoginResponse.IsSuccess)
+                    {
+                        Settings.AccessToken = LoginResponse.AccessToken;
+                    }
                 });
             }
         }

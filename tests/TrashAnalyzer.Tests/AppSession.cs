@@ -28,6 +28,8 @@ namespace TrashAnalyzer.Tests
         protected readonly string Home = Directory.CreateTempSubdirectory("trashanalyzer").FullName;
         protected readonly string Email = $"user{Guid.NewGuid():N}@example.com";
         protected const string Password = "Secret1!";
+        /// <summary>A port on this machine where no server listens.</summary>
+        protected const string NoServer = "http://127.0.0.1:1";
         readonly StringWriter output = new StringWriter();
         readonly TextWriter console = Console.Out;
 

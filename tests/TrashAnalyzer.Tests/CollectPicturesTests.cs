@@ -41,6 +41,12 @@ namespace TrashAnalyzer.Tests
             Assert.Equal(name, TakePicture.ImageName);
             Assert.Equal((Email, "greenfarm", DateTime.Now.Year - 1), (CottonMessage.Email, CottonMessage.Supplier, CottonMessage.YearOfHarvest));
             Assert.Equal(2, Server.CottonFields.Count(f => f.User == Email && f.Supplier == "Green Farm" && f.CottonType == "Pima"));
+
+            Platform.Back();
+            Settings.Host = NoServer;
+            Click(collect);
+            Assert.Contains("Information: The supplier and cotton type were not saved!", Alerts);
+            Shown<TakePicture>();
         }
 
         [Fact]
@@ -104,6 +110,12 @@ namespace TrashAnalyzer.Tests
             Tap(kept);
             Assert.Equal(Color.White, kept.BorderColor);
             Tap(removed);
+            var host = Settings.Host;
+            Settings.Host = NoServer;
+            Click(Named<ImageButton>(page, "RemoveButton"));
+            Assert.Contains("Error: Poor internet connection!!!", Alerts);
+            Assert.Equal(2, Named<FlexLayout>(page, "flexLayout").Children.Count);
+            Settings.Host = host;
             Click(Named<ImageButton>(page, "RemoveButton"));
 
             Assert.Equal(new Xamarin.Forms.View[] { kept }, Named<FlexLayout>(page, "flexLayout").Children);

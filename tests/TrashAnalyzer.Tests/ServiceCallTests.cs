@@ -38,6 +38,19 @@ namespace TrashAnalyzer.Tests
         }
 
         [Fact]
+        public void LoginCommandKeepsTheOutcomeAndStoresTheToken()
+        {
+            Register();
+            Start();
+            var viewModel = new LoginViewModel { Username = Email, Password = Password };
+            viewModel.LoginCommand.Execute(null);
+            Platform.Idle();
+
+            Assert.True(viewModel.LoginResponse.IsSuccess);
+            Assert.Equal(Email, Server.Tokens[Settings.AccessToken]);
+        }
+
+        [Fact]
         public void GetCottonDetailsSetsTheStoredRowsAndNotifies()
         {
             Start();
@@ -71,13 +84,15 @@ namespace TrashAnalyzer.Tests
         }
 
         [Fact]
-        public void GetAnalysisGivesBackWhatWasBackedUp()
+        public void BackupAnalysisReportsWhetherItWasKeptAndGetAnalysisGivesItBack()
         {
             Token();
             const string analysis = "[{\"wholeCategory\":\"B\"}]";
-            Call(async () => { await api.BackupAnalysis(Email, analysis); return 0; });
+            Assert.True(Call(() => api.BackupAnalysis(Email, analysis)));
 
             Assert.Equal(analysis, Call(() => api.GetAnalysis(Email)));
+            Settings.AccessToken = "stale";
+            Assert.False(Call(() => api.BackupAnalysis(Email, "[]")));
         }
     }
 }
