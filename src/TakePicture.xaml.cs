@@ -30,8 +30,8 @@ namespace TrashAnalyzer
 
         private List<Tuple<string, StreamContent, Frame, MediaFile>> imagesToAnalyse = new List<Tuple<string, StreamContent, Frame, MediaFile>>();
         private Dictionary<Frame, string> imagesToRemove = new Dictionary<Frame, string>();
-        private List<bool> IsDone1 = new List<bool>();
-        private List<bool> IsDone2 = new List<bool>();
+        private List<bool> IsCameraCheckDone = new List<bool>();
+        private List<bool> IsUploadCheckDone = new List<bool>();
 
         public TakePicture(string imageName)
         {
@@ -81,14 +81,14 @@ namespace TrashAnalyzer
                 // and the tap handler below; while tapped[0] is false, taps on this frame do
                 // nothing.
                 List<bool> tapped = new List<bool> { true };
-                // Each photo gets its own slot in IsDone1. isDoneSize is that slot's index (the
-                // third photo gets index 2), and IsGoodImage receives both so it can mark this
-                // photo's check as finished.
-                IsDone1.Add(false);
-                int isDoneSize = IsDone1.Count() - 1;
+                // Each photo gets its own slot in IsCameraCheckDone. isDoneIndex is that slot's
+                // index (the third photo gets index 2), and IsGoodImage receives both so it can
+                // mark this photo's check as finished.
+                IsCameraCheckDone.Add(false);
+                int isDoneIndex = IsCameraCheckDone.Count() - 1;
 
                 // Send stays disabled while any check is pending and is enabled again only when no
-                // slot in IsDone1 or IsDone2 is still false.
+                // slot in IsCameraCheckDone or IsUploadCheckDone is still false.
                 Send.IsEnabled = false;
                 activityIndicator.IsRunning = true;
                 activityIndicator.IsVisible = true;
@@ -155,7 +155,7 @@ namespace TrashAnalyzer
                 flexLayout.Children.Add(frame);
                 // Each consumer gets its own StreamContent over a fresh file.GetStream(), because
                 // a content stream is read through once when sent.
-                await checkServices.IsGoodImage(new Tuple<string, StreamContent, Frame>(file.Path.Split('\\').LastOrDefault().Split('/').LastOrDefault(), new StreamContent(file.GetStream()), frame), tapped, IsDone1, isDoneSize);
+                await checkServices.IsGoodImage(new Tuple<string, StreamContent, Frame>(file.Path.Split('\\').LastOrDefault().Split('/').LastOrDefault(), new StreamContent(file.GetStream()), frame), tapped, IsCameraCheckDone, isDoneIndex);
                 try
                 {
                     imagesToAnalyse.Add(new Tuple<string, StreamContent, Frame, MediaFile>(file.Path.Split('\\').LastOrDefault().Split('/').LastOrDefault(), new StreamContent(file.GetStream()), frame, file));
@@ -166,7 +166,7 @@ namespace TrashAnalyzer
                 }
                 // This is checked only after this photo's own check has been awaited. If other
                 // photos are still pending, a later handler re-enables Send.
-                if (!IsDone1.Contains(false) && !IsDone2.Contains(false))
+                if (!IsCameraCheckDone.Contains(false) && !IsUploadCheckDone.Contains(false))
                 {
                     Send.IsEnabled = true;
                     activityIndicator.IsRunning = false;
@@ -216,11 +216,11 @@ namespace TrashAnalyzer
 
                 TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
                 int tapCounter = 0;
-                // IsDone2 works like IsDone1 but only for gallery photos; Send is enabled once
-                // neither list has a pending check.
-                IsDone2.Add(false);
+                // IsUploadCheckDone works like IsCameraCheckDone but only for gallery photos; Send
+                // is enabled once neither list has a pending check.
+                IsUploadCheckDone.Add(false);
                 List<bool> tapped = new List<bool> { true };
-                int isDoneSize = IsDone2.Count() - 1;
+                int isDoneIndex = IsUploadCheckDone.Count() - 1;
 
                 Send.IsEnabled = false;
                 activityIndicator.IsRunning = true;
@@ -278,7 +278,7 @@ namespace TrashAnalyzer
                 {
                     // A failed check is reported, but the photo is still added to imagesToAnalyse
                     // afterwards.
-                    await checkServices.IsGoodImage(new Tuple<string, StreamContent, Frame>(uploadedImageName, new StreamContent(file.GetStream()), frame), tapped, IsDone2, isDoneSize);
+                    await checkServices.IsGoodImage(new Tuple<string, StreamContent, Frame>(uploadedImageName, new StreamContent(file.GetStream()), frame), tapped, IsUploadCheckDone, isDoneIndex);
                 }
                 catch (Exception ex)
                 {
@@ -286,7 +286,7 @@ namespace TrashAnalyzer
                 }
                 imagesToAnalyse.Add(new Tuple<string, StreamContent, Frame, MediaFile>(uploadedImageName, new StreamContent(file.GetStream()), frame, file));
 
-                if (!IsDone1.Contains(false) && !IsDone2.Contains(false))
+                if (!IsCameraCheckDone.Contains(false) && !IsUploadCheckDone.Contains(false))
                 {
                     Send.IsEnabled = true;
                     activityIndicator.IsRunning = false;

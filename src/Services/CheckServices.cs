@@ -27,7 +27,7 @@ namespace TrashAnalyzer.Services
         /// Uses tapped[0] as a busy flag, cleared while the check runs and set again on both
         /// success and failure, so the caller can block repeat taps until it ends.
         /// </summary>
-        public async Task IsGoodImage(Tuple<string, StreamContent, Frame> tuple, List<bool> tapped, List<bool> isDone, int isDoneSize)
+        public async Task IsGoodImage(Tuple<string, StreamContent, Frame> tuple, List<bool> tapped, List<bool> isDone, int isDoneIndex)
         {
             tapped[0] = false;
             var apiServices = new ApiServices();
@@ -48,16 +48,15 @@ namespace TrashAnalyzer.Services
                     tuple.Item3.BorderColor = Color.White;
                 }
                 tapped[0] = true;
-                // isDoneSize is an index, not a size, and must already exist in isDone or this
-                // throws.
-                isDone[isDoneSize] = true;
+                // isDoneIndex must already exist in isDone or this throws.
+                isDone[isDoneIndex] = true;
             }
             catch(Exception e)
             {
                 // Flags are restored before rethrowing so a failed request does not leave the UI
                 // locked.
                 tapped[0] = true;
-                isDone[isDoneSize] = true;
+                isDone[isDoneIndex] = true;
                 throw e;
             }
         }
