@@ -233,9 +233,9 @@ namespace TrashAnalyzer
             List<string> CountryNames = new List<string>();
             foreach (CultureInfo CInfo in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures))
             {
-                // 0x007F is the invariant culture's LCID, and RegionInfo cannot be built from it.
-                // Neutral cultures have no region either, so both are skipped.
-                if (CInfo.LCID != 0x007F && !CInfo.IsNeutralCulture)
+                // RegionInfo cannot be built from the invariant culture, and neutral cultures have
+                // no region either, so both are skipped.
+                if (CInfo.LCID != CultureInfo.InvariantCulture.LCID && !CInfo.IsNeutralCulture)
                 {
                     RegionInfo R = new RegionInfo(CInfo.Name);
                     // Several cultures share one region, such as several languages in one country,

@@ -130,7 +130,7 @@ namespace TrashAnalyzer
                 // name, and the thumbnail shows that copy.
                 switch (Device.RuntimePlatform)
                 {
-                    case "UWP":
+                    case Device.UWP:
                         imageBox.Source = ImageSource.FromStream(() => { return file.GetStream(); });
                         var fileName = System.IO.Path.Combine(System.Environment
                             .GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),
@@ -253,7 +253,7 @@ namespace TrashAnalyzer
 
                 switch (Device.RuntimePlatform)
                 {
-                    case "UWP":
+                    case Device.UWP:
                         imageBox.Source = ImageSource.FromStream(() => { return file.GetStream(); });
                         var fileName = System.IO.Path.Combine(System.Environment
                             .GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),

@@ -249,7 +249,7 @@ namespace TrashAnalyzer.View
                     // stay in step with it.
                     switch (Device.RuntimePlatform)
                     {
-                        case "UWP":
+                        case Device.UWP:
                             path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), image.image);
                             break;
                         default:
@@ -368,7 +368,7 @@ namespace TrashAnalyzer.View
                 {
                     switch (Device.RuntimePlatform)
                     {
-                        case "UWP":
+                        case Device.UWP:
                             File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), item));
                             break;
                         default:
