@@ -145,8 +145,7 @@ namespace TrashAnalyzer.Services
 
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             var response = await client.PostAsync(restUrl, mpfdContent);
-            string someString = await response.Content.ReadAsStringAsync();
-            return someString;
+            return await response.Content.ReadAsStringAsync();
 
         }
 
@@ -165,8 +164,7 @@ namespace TrashAnalyzer.Services
                 var restUrl = $"{IPAdress}/api/DLServices/ImageCheck";
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                 var response = await client.PostAsync(restUrl, mpfdContent);
-                string someString = await response.Content.ReadAsStringAsync();
-                return someString;
+                return await response.Content.ReadAsStringAsync();
 
             }
             catch (Exception e)
@@ -267,11 +265,9 @@ namespace TrashAnalyzer.Services
             string usernameParameter = $"?user={Uri.EscapeDataString(user)}";
 
             var restUrl = new Uri($"{IPAdress}/api/BakckupAnalysis" + usernameParameter);
-            var response = await client.GetStringAsync(restUrl);
-            // The raw body is returned without parsing, presumably the analysis JSON saved earlier
-            // by BackupAnalysis.
-            var result = response;
-            return result;
+            // The raw body is returned without parsing: the analysis JSON saved earlier by
+            // BackupAnalysis.
+            return await client.GetStringAsync(restUrl);
         }
 
         public async Task<bool> BackupAnalysis(string username,string analysis)

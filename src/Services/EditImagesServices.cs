@@ -26,8 +26,7 @@ namespace TrashAnalyzer.Services
                 {
                     // Copies the encoded bytes out because data is disposed when the using block
                     // ends.
-                    var stream = new MemoryStream(data.ToArray());
-                    return stream;
+                    return new MemoryStream(data.ToArray());
                 }
             }
             catch (Exception e)
@@ -53,10 +52,7 @@ namespace TrashAnalyzer.Services
             try
             {
                 File.WriteAllBytes(fileName, newBytes);
-                Stream s = new MemoryStream(newBytes);
-                // Reassigning the parameter does not change the caller's stream.
-                stream = s;
-                return s;
+                return new MemoryStream(newBytes);
             }
             catch (Exception e)
             {
@@ -73,15 +69,7 @@ namespace TrashAnalyzer.Services
         {
             var image = await Plugin.ImageEdit.CrossImageEdit.Current.CreateImageAsync(stream);
             image.Resize(height, width);
-            byte[] newBytes = image.ToJpeg(80);
-            Stream st = new MemoryStream(newBytes);
-            using (var memoryStream = new MemoryStream())
-            {
-                st.CopyTo(memoryStream);
-                var resArr = memoryStream.ToArray();
-
-                return resArr;
-            }
+            return image.ToJpeg(80);
         }
 	}
 }
