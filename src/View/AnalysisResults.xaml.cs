@@ -86,7 +86,7 @@ namespace TrashAnalyzer.View
                 headerGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 headerGrid2.RowSpacing = 0;
 
-                Label lable = new Label
+                Label cottonCategoryLabel = new Label
                 {
                     FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                     FontAttributes = FontAttributes.Bold,
@@ -161,7 +161,7 @@ namespace TrashAnalyzer.View
                         {
                             // The saved history is a JSON list of CottonCategoryModel; the new
                             // result is appended to it and the whole list is written back.
-                            var someResults = JsonConvert.DeserializeObject<List<CottonCategoryModel>>(Settings.AnalyseResults);
+                            var savedResults = JsonConvert.DeserializeObject<List<CottonCategoryModel>>(Settings.AnalyseResults);
                             cottonCategoryModel.user = Settings.Id;
                             // Local time is stored as text in the current culture's format.
                             cottonCategoryModel.Date = DateTime.Now.ToString();
@@ -179,14 +179,14 @@ namespace TrashAnalyzer.View
                                 // the one chosen for it when the page was built.
                                 cottonCategoryModel.TrashLevel = cottonCategoryPercentValue;
                             }
-                            someResults.Add(cottonCategoryModel);
-                            Settings.AnalyseResults = JsonConvert.SerializeObject(someResults);
+                            savedResults.Add(cottonCategoryModel);
+                            Settings.AnalyseResults = JsonConvert.SerializeObject(savedResults);
                         }
                         catch (Exception)
                         {
                             // If the stored text cannot be read as that list, it is replaced by a
                             // list holding only this result, so earlier entries are dropped.
-                            var otherResult = new List<CottonCategoryModel>();
+                            var newResults = new List<CottonCategoryModel>();
                             cottonCategoryModel.user = Settings.Id;
                             cottonCategoryModel.Date = DateTime.Now.ToString();
                             cottonCategoryModel.ContainerName = containerName; 
@@ -201,13 +201,13 @@ namespace TrashAnalyzer.View
                                 cottonCategoryModel.TrashLevel = cottonCategoryPercentValue;
                             }
 
-                            otherResult.Add(cottonCategoryModel);
-                            Settings.AnalyseResults = JsonConvert.SerializeObject(otherResult);
+                            newResults.Add(cottonCategoryModel);
+                            Settings.AnalyseResults = JsonConvert.SerializeObject(newResults);
                         }
                     }
                     else
                     {
-                        var otherResult = new List<CottonCategoryModel>();
+                        var newResults = new List<CottonCategoryModel>();
                         cottonCategoryModel.user = Settings.Id;
                         cottonCategoryModel.Date = DateTime.Now.ToString();
                         cottonCategoryModel.ContainerName = containerName;
@@ -222,8 +222,8 @@ namespace TrashAnalyzer.View
                             cottonCategoryModel.TrashLevel = cottonCategoryPercentValue;
                         }
 
-                        otherResult.Add(cottonCategoryModel);
-                        Settings.AnalyseResults = JsonConvert.SerializeObject(otherResult);
+                        newResults.Add(cottonCategoryModel);
+                        Settings.AnalyseResults = JsonConvert.SerializeObject(newResults);
                     }
                     // Disabling the button records that the result is saved; OnBackButtonPressed
                     // relies on this, and it also stops the same result being appended twice.
@@ -233,7 +233,7 @@ namespace TrashAnalyzer.View
 
                 // Column 0 holds the heading and edit button; column 1 holds the grade letter
                 // above its range.
-                headerGrid.Children.Add(lable, 0, 0);
+                headerGrid.Children.Add(cottonCategoryLabel, 0, 0);
                 headerGrid.Children.Add(imgBtn, 0, 1);
                 headerGrid.Children.Add(cottonCategoryValue, 1, 0);
                 headerGrid.Children.Add(cottonCategoryPercent, 1, 1);

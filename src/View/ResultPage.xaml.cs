@@ -88,21 +88,21 @@ namespace TrashAnalyzer.View
                     AverageResultGrid.RowSpacing = 0;
 
                     // This is the header strip above the per-photo rows. Its two equal columns
-                    // line up with the image and category columns of each resultGrid1.
-                    Grid AverageResultGrid2 = new Grid();
-                    AverageResultGrid2.RowDefinitions.Add(new RowDefinition()
+                    // line up with the image and category columns of each imageResultGrid.
+                    Grid ColumnHeaderGrid = new Grid();
+                    ColumnHeaderGrid.RowDefinitions.Add(new RowDefinition()
                     {
                         Height = new GridLength(50, GridUnitType.Absolute)
                     });
-                    AverageResultGrid2.ColumnDefinitions.Add(new ColumnDefinition()
+                    ColumnHeaderGrid.ColumnDefinitions.Add(new ColumnDefinition()
                     {
                         Width = new GridLength(1, GridUnitType.Star)
                     });
-                    AverageResultGrid2.ColumnDefinitions.Add(new ColumnDefinition()
+                    ColumnHeaderGrid.ColumnDefinitions.Add(new ColumnDefinition()
                     {
                         Width = new GridLength(1, GridUnitType.Star)
                     });
-                    // This sets the summary grid's spacing again; AverageResultGrid2 keeps the
+                    // This sets the summary grid's spacing again; ColumnHeaderGrid keeps the
                     // default row spacing, which has no effect because it has only one row.
                     AverageResultGrid.RowSpacing = 0;
 
@@ -137,7 +137,7 @@ namespace TrashAnalyzer.View
                         Text = container.TrashLevel
                     };
 
-                    Label cottonResults1 = new Label()
+                    Label imageHeaderLabel = new Label()
                     {
                         FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                         FontAttributes = FontAttributes.Bold,
@@ -148,7 +148,7 @@ namespace TrashAnalyzer.View
                         BackgroundColor = Color.FromHex("282828"),
                     };
 
-                    Label cottonResults2 = new Label()
+                    Label categoryHeaderLabel = new Label()
                     {
                         FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                         FontAttributes = FontAttributes.Bold,
@@ -165,17 +165,17 @@ namespace TrashAnalyzer.View
                     Grid.SetRowSpan(CottonCategoryLabel, 2);
                     AverageResultGrid.Children.Add(cottonCategoryValueLabel, 1, 0);
                     AverageResultGrid.Children.Add(trashLevelLabel, 1, 1);
-                    AverageResultGrid2.Children.Add(cottonResults1, 0, 0);
-                    AverageResultGrid2.Children.Add(cottonResults2, 1, 0);
-                    Frame resultFrame1 = new Frame
+                    ColumnHeaderGrid.Children.Add(imageHeaderLabel, 0, 0);
+                    ColumnHeaderGrid.Children.Add(categoryHeaderLabel, 1, 0);
+                    Frame averageResultFrame = new Frame
                     {
                         BorderColor = Color.FromHex("C30E1A"),
                         Content = AverageResultGrid,
                         Padding = new Thickness(0, 0, 0, 0)
                     };
 
-                    resultStack.Children.Add(resultFrame1);
-                    resultStack.Children.Add(AverageResultGrid2);
+                    resultStack.Children.Add(averageResultFrame);
+                    resultStack.Children.Add(ColumnHeaderGrid);
                     
                     // Each photo gets its own two-column row: the image or its file name on the
                     // left, and the grade with its percentage band on the right.
@@ -207,20 +207,20 @@ namespace TrashAnalyzer.View
                                 wholeCategoryColor = Color.Black;
                                 break;
                         }
-                        Grid resultGrid1 = new Grid();
-                        resultGrid1.RowDefinitions.Add(new RowDefinition()
+                        Grid imageResultGrid = new Grid();
+                        imageResultGrid.RowDefinitions.Add(new RowDefinition()
                         {
                             Height = new GridLength(70, GridUnitType.Absolute)
                         });
-                        resultGrid1.RowDefinitions.Add(new RowDefinition()
+                        imageResultGrid.RowDefinitions.Add(new RowDefinition()
                         {
                             Height = new GridLength(30, GridUnitType.Absolute)
                         });
-                        resultGrid1.ColumnDefinitions.Add(new ColumnDefinition()
+                        imageResultGrid.ColumnDefinitions.Add(new ColumnDefinition()
                         {
                             Width = new GridLength(1, GridUnitType.Star)
                         });
-                        resultGrid1.ColumnDefinitions.Add(new ColumnDefinition()
+                        imageResultGrid.ColumnDefinitions.Add(new ColumnDefinition()
                         {
                             Width = new GridLength(1, GridUnitType.Star)
                         });
@@ -247,7 +247,7 @@ namespace TrashAnalyzer.View
                             Image cottonImage = new Image
                             {
                                 Source = ImageSource.FromStream(() => new MemoryStream(bytes))
-                            }; resultGrid1.Children.Add(cottonImage, 0, 0);
+                            }; imageResultGrid.Children.Add(cottonImage, 0, 0);
                             Grid.SetRowSpan(cottonImage, 2);
                         }
                         catch (Exception)
@@ -261,7 +261,7 @@ namespace TrashAnalyzer.View
                                 VerticalTextAlignment = TextAlignment.Center,
                                 Text = category.image
                             };
-                            resultGrid1.Children.Add(nonImageLabel, 0, 0);
+                            imageResultGrid.Children.Add(nonImageLabel, 0, 0);
                             Grid.SetRowSpan(nonImageLabel, 2);
                         }
 
@@ -285,9 +285,9 @@ namespace TrashAnalyzer.View
                             Text = category.cottonCategory
                         };
                         
-                        resultGrid1.Children.Add(trashCategory, 1, 0);
-                        resultGrid1.Children.Add(trashCategoryRangeLabel, 1, 1);
-                        resultStack.Children.Add(resultGrid1);
+                        imageResultGrid.Children.Add(trashCategory, 1, 0);
+                        imageResultGrid.Children.Add(trashCategoryRangeLabel, 1, 1);
+                        resultStack.Children.Add(imageResultGrid);
                     }
                 }
             }
