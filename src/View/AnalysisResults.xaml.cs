@@ -375,7 +375,8 @@ namespace TrashAnalyzer.View
                             File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), item));
                             break;
                     }
-                } }
+                }
+            }
 
             // The edited flag is cleared on leaving so the next results screen starts as unedited,
             // whether or not this one was saved.

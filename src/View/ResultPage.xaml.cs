@@ -247,7 +247,8 @@ namespace TrashAnalyzer.View
                             Image cottonImage = new Image
                             {
                                 Source = ImageSource.FromStream(() => new MemoryStream(bytes))
-                            }; imageResultGrid.Children.Add(cottonImage, 0, 0);
+                            };
+                            imageResultGrid.Children.Add(cottonImage, 0, 0);
                             Grid.SetRowSpan(cottonImage, 2);
                         }
                         catch (Exception)
