@@ -42,7 +42,7 @@ namespace TrashAnalyzer
 				CountryList = GetCountryList();
 
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				
 			}
@@ -153,7 +153,7 @@ namespace TrashAnalyzer
                 }
                 supplierListView.IsVisible = false;
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
@@ -178,7 +178,7 @@ namespace TrashAnalyzer
                 cotton.Country = countrySearchBar.Text.ToLower().Replace(" ", string.Empty);
                 collectPictures.IsEnabled = cotton.AreAllFieldsFilled();
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
@@ -222,7 +222,7 @@ namespace TrashAnalyzer
                 }
                 countryListView.IsVisible = false;
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
@@ -265,7 +265,7 @@ namespace TrashAnalyzer
 
                 collectPictures.IsEnabled = cotton.AreAllFieldsFilled();
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
@@ -315,7 +315,7 @@ namespace TrashAnalyzer
                 }
                 cottonTypeListView.IsVisible = false;
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }

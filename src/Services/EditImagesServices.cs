@@ -29,7 +29,7 @@ namespace TrashAnalyzer.Services
                     return new MemoryStream(data.ToArray());
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -54,7 +54,7 @@ namespace TrashAnalyzer.Services
                 File.WriteAllBytes(fileName, newBytes);
                 return new MemoryStream(newBytes);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
